@@ -115,8 +115,9 @@ namespace Jigsaw
 		/// Menu variant: it stops as soon as a step sets playstate -1 and drops the carry, so the
 		/// next screen starts from zero.
 		/// </summary>
-		public bool Update(long timems, ref int menuselect, AudioManager audiocontroller)
+		public bool Update(long timems, out int menuselect, AudioManager audiocontroller)
 		{
+			menuselect = 0;
 			long actualmsgameticks = timems + lastframeexcess;
 
 			long excess = actualmsgameticks;
