@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Jigsaw.Tests
+{
+    /// <summary>
+    /// Runs the real game, as Program starts it, one frame at a time: each frame calls the game's
+    /// own Update and Draw with a fixed elapsed time, and the keys given are held in MonoGame's
+    /// keyboard state for that frame, where a key press puts them. Saves go to a fresh folder.
+    /// </summary>
+    internal sealed class GameDriver : IDisposable
+    {
+        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public readonly Jigsaw Game;
+        public readonly string DataFolder;
+        private TimeSpan total;
+
+        public GameDriver(bool paid = false, string dataFolder = null)
+        {
+            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "jigsaw-tests", Guid.NewGuid().ToString());
+            // The storage stand-in keeps its containers under the local application-data folder.
+            Directory.CreateDirectory(DataFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            // Only the tests may turn the trial off.
+            typeof(Guide).GetField("trialmode", Members).SetValue(null, !paid);
+            Game = new Jigsaw();
+            Game.RunOneFrame();
+        }
+
+        public string ContainerFolder
+        {
+            get { return Path.Combine(DataFolder, "SavedGames", "JigsawJumbleXmas"); }
+        }
+
+        public int Screen
+        {
+            get { return Get<int>(Game, "currentscreen"); }
+        }
+
+        public float SizeMod
+        {
+            get { return Get<SettingsFile>(Game, "settingsfile").SizeMod; }
+        }
+
+        public JigsawGame Puzzle
+        {
+            get { return Get<JigsawGame>(Game, "jigsaw"); }
+        }
+
+        public AudioManager Audio
+        {
+            get { return Get<AudioManager>(Game, "audiocontroller"); }
+        }
+
+        /// <summary>
+        /// One frame of the given length (under a second, as the game reads Milliseconds) with
+        /// these keys held.
+        /// </summary>
+        public void Frame(int ms, params Keys[] held)
+        {
+            typeof(Keyboard).GetMethod("SetKeys", Members).Invoke(null, new object[] { new List<Keys>(held) });
+            total += TimeSpan.FromMilliseconds(ms);
+            GameTime time = new GameTime(total, TimeSpan.FromMilliseconds(ms));
+            typeof(Jigsaw).GetMethod("Update", Members).Invoke(Game, new object[] { time });
+            typeof(Jigsaw).GetMethod("Draw", Members).Invoke(Game, new object[] { time });
+        }
+
+        /// <summary>
+        /// Waits out the screens' input delays with no key held.
+        /// </summary>
+        public void Idle(int ms = 600)
+        {
+            for (; ms > 0; ms -= 999)
+            {
+                Frame(Math.Min(ms, 999));
+            }
+        }
+
+        /// <summary>
+        /// A short press, then a pause long enough for any screen's input delay to run out.
+        /// </summary>
+        public void Press(Keys key, int times = 1)
+        {
+            for (int n = 0; n < times; n++)
+            {
+                Frame(20, key);
+                Idle();
+            }
+        }
+
+        /// <summary>
+        /// From the logo through the start menu (Enter: pad one) to the screen that follows it.
+        /// </summary>
+        public void Start()
+        {
+            Idle(2100);
+            Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// A first start: the forced screen-size screen is left at once for the main menu.
+        /// </summary>
+        public void StartToMainMenu()
+        {
+            Start();
+            Assert.Equal(5, Screen);
+            Press(Keys.Enter);
+            Assert.Equal(1, Screen);
+        }
+
+        /// <summary>
+        /// From the main menu: a new puzzle of the given picture and difficulty (Easy 0, Medium 1,
+        /// Hard 2), built piece by piece and begun.
+        /// </summary>
+        public void StartPuzzle(int picture = 0, int difficulty = 0)
+        {
+            Press(Keys.Enter);
+            Press(Keys.Right, picture);
+            Press(Keys.E, difficulty);
+            Press(Keys.Enter);
+            Assert.Equal(11, Screen);
+            BuildAndBegin();
+        }
+
+        public void BuildAndBegin()
+        {
+            // While loading, the puzzle takes one 5 ms step a frame, so its input delay runs out
+            // only after a hundred frames.
+            for (int guard = 0; guard < 1000 && Get<int>(Puzzle, "playstate") != 0; guard++)
+            {
+                Frame(20, Get<bool>(Puzzle, "loading") ? new Keys[0] : new[] { Keys.Enter });
+            }
+            Assert.Equal(0, Get<int>(Puzzle, "playstate"));
+            Idle();
+        }
+
+        public JigsawPiece[] Pieces
+        {
+            get { return Get<JigsawPiece[]>(Puzzle, "pieces"); }
+        }
+
+        /// <summary>
+        /// The piece in player one's middle slot, the one that Enter places.
+        /// </summary>
+        public JigsawPiece SelectedPiece
+        {
+            get { return Pieces[Get<int[]>(Puzzle, "PlayerOneDisplayGrid")[2]]; }
+        }
+
+        /// <summary>
+        /// Turns the selected piece upright with E and steers the cursor with the arrow keys to
+        /// the middle of the tile at the given puzzle position.
+        /// </summary>
+        public void AimAt(Vector2 position)
+        {
+            while (SelectedPiece.GetRotationDegreesOne != 0)
+            {
+                Frame(20, Keys.E);
+                Frame(300);
+            }
+            Rectangle view = Get<Rectangle>(Puzzle, "viewwindow");
+            float scale = view.Width / 1024f;
+            float tile = Get<int>(Puzzle, "JigsawTileSize") * scale;
+            Vector2 target = new Vector2(view.X, view.Y) + position * scale + new Vector2(tile / 2);
+            for (int guard = 0; guard < 200; guard++)
+            {
+                Vector2 miss = target - Get<Vector2>(Puzzle, "PlayerOneCursorPosition");
+                if (Math.Abs(miss.X) < tile / 4 && Math.Abs(miss.Y) < tile / 4)
+                {
+                    return;
+                }
+                List<Keys> keys = new List<Keys>();
+                if (Math.Abs(miss.X) >= tile / 4) keys.Add(miss.X > 0 ? Keys.Right : Keys.Left);
+                if (Math.Abs(miss.Y) >= tile / 4) keys.Add(miss.Y > 0 ? Keys.Down : Keys.Up);
+                Frame(20, keys.ToArray());
+            }
+            throw new InvalidOperationException("the cursor did not reach its target");
+        }
+
+        /// <summary>
+        /// Places the selected piece at its own spot with Enter.
+        /// </summary>
+        public void PlaceSelected()
+        {
+            AimAt(SelectedPiece.Position);
+            Press(Keys.Enter);
+        }
+
+        public static T Get<T>(object target, string name)
+        {
+            return (T)Field(target.GetType(), name).GetValue(target);
+        }
+
+        public static void Set(object target, string name, object value)
+        {
+            Field(target.GetType(), name).SetValue(target, value);
+        }
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, Members);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+}
