@@ -199,9 +199,8 @@ namespace Jigsaw
 				soundcontroller.PlayLightClick();
 			}
 
-			// The triggers repeat the shoulder buttons. Note the bracket keys are reversed
-			// relative to Q and E.
-			if (IsKeyDown(controller, Buttons.LeftTrigger, Keys.OemCloseBrackets))
+			// The triggers repeat the shoulder buttons, and the bracket keys repeat Q and E.
+			if (IsKeyDown(controller, Buttons.LeftTrigger, Keys.OemOpenBrackets))
 			{
 				difficultysetting--;
 				if (difficultysetting < 0)
@@ -213,7 +212,7 @@ namespace Jigsaw
 				soundcontroller.PlayLightClick();
 			}
 
-			if (IsKeyDown(controller, Buttons.RightTrigger, Keys.OemOpenBrackets))
+			if (IsKeyDown(controller, Buttons.RightTrigger, Keys.OemCloseBrackets))
 			{
 				difficultysetting++;
 				if (difficultysetting > 2)

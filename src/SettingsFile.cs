@@ -28,8 +28,9 @@ namespace Jigsaw
 		}
 
 		/// <summary>
-		/// A time is stored when it is larger than the stored one. Difficulty values outside 1 to 3
-		/// fall to Easy. The index must be within the 21 entries created by InitialiseSettings.
+		/// A time is stored when there is no record yet (zero) or it is smaller than the stored one.
+		/// Difficulty values outside 1 to 3 fall to Easy. The index must be within the 21 entries
+		/// created by InitialiseSettings.
 		/// </summary>
 		public bool CheckAndSetFastestTime(int index, int difficulty, int timems)
 		{
@@ -37,7 +38,7 @@ namespace Jigsaw
 			switch (difficulty)
 			{
 				default:
-					if (storeddata.fastesttimes[index].Easy < timems)
+					if (storeddata.fastesttimes[index].Easy == 0 || timems < storeddata.fastesttimes[index].Easy)
 					{
 						storeddata.fastesttimes[index].Easy = timems;
 						SaveData("settings");
@@ -45,7 +46,7 @@ namespace Jigsaw
 					}
 					break;
 				case 1:
-					if (storeddata.fastesttimes[index].Medium < timems)
+					if (storeddata.fastesttimes[index].Medium == 0 || timems < storeddata.fastesttimes[index].Medium)
 					{
 						storeddata.fastesttimes[index].Medium = timems;
 						SaveData("settings");
@@ -53,7 +54,7 @@ namespace Jigsaw
 					}
 					break;
 				case 2:
-					if (storeddata.fastesttimes[index].Hard < timems)
+					if (storeddata.fastesttimes[index].Hard == 0 || timems < storeddata.fastesttimes[index].Hard)
 					{
 						storeddata.fastesttimes[index].Hard = timems;
 						SaveData("settings");
@@ -61,7 +62,7 @@ namespace Jigsaw
 					}
 					break;
 				case 3:
-					if (storeddata.fastesttimes[index].Expert < timems)
+					if (storeddata.fastesttimes[index].Expert == 0 || timems < storeddata.fastesttimes[index].Expert)
 					{
 						storeddata.fastesttimes[index].Expert = timems;
 						SaveData("settings");
