@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,14 +28,32 @@ namespace Jigsaw.Tests
 
         public GameDriver(bool paid = false, string dataFolder = null)
         {
-            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "jigsaw-tests", Guid.NewGuid().ToString());
-            // The storage stand-in keeps its containers under the local application-data folder.
-            Directory.CreateDirectory(DataFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            DataFolder = UseDataFolder(dataFolder);
             // Only the tests may turn the trial off.
             typeof(Guide).GetField("trialmode", Members).SetValue(null, !paid);
             Game = new Jigsaw();
             Game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// The storage stand-in keeps its containers under the local application-data folder,
+        /// which the XDG data folder names; a new one is made when none is given.
+        /// </summary>
+        public static string UseDataFolder(string dataFolder = null)
+        {
+            dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "jigsaw-tests", Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dataFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            return dataFolder;
+        }
+
+        /// <summary>
+        /// The game's container, opened the way the start menu opens it.
+        /// </summary>
+        public static StorageContainer OpenContainer()
+        {
+            StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(PlayerIndex.One, null, null));
+            return device.EndOpenContainer(device.BeginOpenContainer("JigsawJumbleXmas", null, null));
         }
 
         public string ContainerFolder
@@ -67,11 +87,26 @@ namespace Jigsaw.Tests
         /// </summary>
         public void Frame(int ms, params Keys[] held)
         {
-            typeof(Keyboard).GetMethod("SetKeys", Members).Invoke(null, new object[] { new List<Keys>(held) });
+            Hold(held);
             total += TimeSpan.FromMilliseconds(ms);
             GameTime time = new GameTime(total, TimeSpan.FromMilliseconds(ms));
             typeof(Jigsaw).GetMethod("Update", Members).Invoke(Game, new object[] { time });
             typeof(Jigsaw).GetMethod("Draw", Members).Invoke(Game, new object[] { time });
+        }
+
+        public static void Hold(params Keys[] held)
+        {
+            typeof(Keyboard).GetMethod("SetKeys", Members).Invoke(null, new object[] { new List<Keys>(held) });
+        }
+
+        /// <summary>
+        /// How many pixels of the last frame on screen inside the area match.
+        /// </summary>
+        public int CountPixels(Rectangle area, Func<Color, bool> match)
+        {
+            Color[] pixels = new Color[area.Width * area.Height];
+            Game.GraphicsDevice.GetBackBufferData(area, pixels, 0, pixels.Length);
+            return Array.FindAll(pixels, pixel => match(pixel)).Length;
         }
 
         /// <summary>
@@ -100,18 +135,18 @@ namespace Jigsaw.Tests
         /// <summary>
         /// From the logo through the start menu (Enter: pad one) to the screen that follows it.
         /// </summary>
-        public void Start()
+        public void Start(Keys pad = Keys.Enter)
         {
             Idle(2100);
-            Press(Keys.Enter);
+            Press(pad);
         }
 
         /// <summary>
         /// A first start: the forced screen-size screen is left at once for the main menu.
         /// </summary>
-        public void StartToMainMenu()
+        public void StartToMainMenu(Keys pad = Keys.Enter)
         {
-            Start();
+            Start(pad);
             Assert.Equal(5, Screen);
             Press(Keys.Enter);
             Assert.Equal(1, Screen);
@@ -221,6 +256,45 @@ namespace Jigsaw.Tests
         public void Dispose()
         {
             Game.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A pad that SDL itself reports, made in the game's process with SDL's virtual joysticks and
+    /// handed to MonoGame as its controller-added event hands a new pad; the game reads it
+    /// through GamePad.GetState like any pad.
+    /// </summary>
+    internal sealed class VirtualPad : IDisposable
+    {
+        private const string Sdl = "libSDL2-2.0.so.0";
+        public const int Back = 4;
+
+        [DllImport(Sdl)] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(Sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceindex);
+        [DllImport(Sdl)] private static extern IntPtr SDL_JoystickOpen(int deviceindex);
+        [DllImport(Sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport(Sdl)] private static extern void SDL_JoystickUpdate();
+
+        private readonly int deviceindex;
+        private readonly IntPtr joystick;
+
+        public VirtualPad()
+        {
+            // A game controller with six axes and fifteen buttons, in SDL's button order.
+            deviceindex = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            joystick = SDL_JoystickOpen(deviceindex);
+            typeof(GamePad).GetMethod("AddDevice", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { deviceindex });
+        }
+
+        public void Hold(int button, bool down)
+        {
+            SDL_JoystickSetVirtualButton(joystick, button, (byte)(down ? 1 : 0));
+            SDL_JoystickUpdate();
+        }
+
+        public void Dispose()
+        {
+            SDL_JoystickDetachVirtual(deviceindex);
         }
     }
 }
