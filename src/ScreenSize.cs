@@ -31,11 +31,11 @@ namespace Jigsaw
         }
 
         /// <summary>
-        /// Starts from the factor in use, kept within the range the screen offers.
+        /// Starts from the factor in use.
         /// </summary>
         public void Setup(float startsizemod)
         {
-            sizemod = MathHelper.Clamp(startsizemod, SmallestSizeMod, LargestSizeMod);
+            sizemod = startsizemod;
         }
 
         protected override void DoGameUpdate(int timems, AudioManager audiocontroller)

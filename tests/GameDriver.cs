@@ -110,6 +110,15 @@ namespace Jigsaw.Tests
         }
 
         /// <summary>
+        /// Whether the top-left corner of the screen shows the clear colour, as it does where the
+        /// picture is drawn smaller than the window.
+        /// </summary>
+        public bool ShowsMargin()
+        {
+            return CountPixels(new Rectangle(0, 0, 60, 30), pixel => pixel == new Color(179, 0, 0)) == 60 * 30;
+        }
+
+        /// <summary>
         /// Waits out the screens' input delays with no key held.
         /// </summary>
         public void Idle(int ms = 600)

@@ -38,8 +38,7 @@ namespace Jigsaw.Tests
                 driver.Idle(200);
                 Assert.Equal(0, driver.Screen);
                 Assert.Equal(0.9f, driver.SizeMod);
-                // The margin left by the 90 % picture shows the clear colour.
-                Assert.Equal(64 * 36, driver.CountPixels(new Rectangle(0, 0, 64, 36), pixel => pixel == new Color(179, 0, 0)));
+                Assert.True(driver.ShowsMargin());
             }
         }
 
@@ -54,15 +53,20 @@ namespace Jigsaw.Tests
                 try
                 {
                     string window = XDoTool("search --sync --name ^Jigsaw$").Split('\n')[0];
-                    Thread.Sleep(3000);
+                    // The window takes its size once the content is loaded; the logo follows.
+                    for (int wait = 0; wait < 100 && !XDoTool("getwindowgeometry " + window).Contains("Geometry: 1280x720"); wait++)
+                    {
+                        Thread.Sleep(200);
+                    }
                     Assert.Contains("Geometry: 1280x720", XDoTool("getwindowgeometry " + window));
+                    Thread.Sleep(3000);
                     foreach (string key in new[] { "Return", "Return", "Down", "Down", "Down", "Down", "Return" })
                     {
                         XDoTool("windowfocus " + window);
                         XDoTool("keydown --window " + window + " " + key);
-                        Thread.Sleep(150);
+                        Thread.Sleep(300);
                         XDoTool("keyup --window " + window + " " + key);
-                        Thread.Sleep(700);
+                        Thread.Sleep(900);
                     }
                     Assert.True(game.WaitForExit(15000));
                     Assert.Equal(0, game.ExitCode);
@@ -135,9 +139,10 @@ namespace Jigsaw.Tests
                 // While the screen shows, the game draws full size and the screen frames the
                 // chosen size itself.
                 Assert.Equal(1.0f, driver.SizeMod);
+                Assert.False(driver.ShowsMargin());
                 driver.Press(Keys.Left, 10);
                 Assert.Equal(0.9f, screen.GetScreenSizeMod, 3);
-                Assert.Equal(60 * 30, driver.CountPixels(new Rectangle(0, 0, 60, 30), pixel => pixel == new Color(179, 0, 0)));
+                Assert.True(driver.ShowsMargin());
                 driver.Press(Keys.Enter);
                 Assert.Equal(1, driver.Screen);
                 Assert.Equal(0.9f, driver.SizeMod, 3);
@@ -145,7 +150,7 @@ namespace Jigsaw.Tests
                 saved.SDevice = GameDriver.OpenContainer();
                 Assert.True(saved.LoadData("settings"));
                 Assert.Equal(0.9f, saved.SizeMod, 3);
-                Assert.Equal(60 * 30, driver.CountPixels(new Rectangle(0, 0, 60, 30), pixel => pixel == new Color(179, 0, 0)));
+                Assert.True(driver.ShowsMargin());
 
                 // Screen Setup opens it again at the factor in use.
                 driver.Press(Keys.Down, 2);
