@@ -244,11 +244,6 @@ namespace Jigsaw.Tests
             return (T)Field(target.GetType(), name).GetValue(target);
         }
 
-        public static void Set(object target, string name, object value)
-        {
-            Field(target.GetType(), name).SetValue(target, value);
-        }
-
         private static FieldInfo Field(Type type, string name)
         {
             for (; type != null; type = type.BaseType)
