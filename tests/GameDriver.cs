@@ -21,16 +21,32 @@ namespace Jigsaw.Tests
     internal sealed class GameDriver : IDisposable
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private static readonly Type Threading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
 
         public readonly Jigsaw Game;
         public readonly string DataFolder;
         private TimeSpan total;
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        /// <summary>
+        /// Mesa's software GL can hang joining its drawing threads when a test closes its game;
+        /// with none, it draws on the game's thread.
+        /// </summary>
+        static GameDriver()
+        {
+            setenv("LP_NUM_THREADS", "0", 1);
+        }
 
         public GameDriver(bool paid = false, string dataFolder = null)
         {
             DataFolder = UseDataFolder(dataFolder);
             // Only the tests may turn the trial off.
             typeof(Guide).GetField("trialmode", Members).SetValue(null, !paid);
+            // MonoGame takes the first thread that used it for its UI thread, and a test may run
+            // on another: the game runs on the test's thread, as a program runs on its own.
+            Threading.GetField("_mainThreadId", Members).SetValue(null, Environment.CurrentManagedThreadId);
             Game = new Jigsaw();
             Game.RunOneFrame();
         }
@@ -92,6 +108,9 @@ namespace Jigsaw.Tests
             GameTime time = new GameTime(total, TimeSpan.FromMilliseconds(ms));
             typeof(Jigsaw).GetMethod("Update", Members).Invoke(Game, new object[] { time });
             typeof(Jigsaw).GetMethod("Draw", Members).Invoke(Game, new object[] { time });
+            // The platform's loop runs the work other threads leave for the UI thread, such as
+            // disposing the render targets of collected pieces.
+            Threading.GetMethod("Run", Members).Invoke(null, null);
         }
 
         public static void Hold(params Keys[] held)
@@ -206,7 +225,7 @@ namespace Jigsaw.Tests
         /// </summary>
         public void AimAt(Vector2 position)
         {
-            while (SelectedPiece.GetRotationDegreesOne != 0)
+            for (int turns = 0; turns < 4 && SelectedPiece.GetRotationDegreesOne != 0; turns++)
             {
                 Frame(20, Keys.E);
                 Frame(300);

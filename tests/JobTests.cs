@@ -48,11 +48,17 @@ namespace Jigsaw.Tests
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Jigsaw.dll") + "\"");
             start.Environment["XDG_DATA_HOME"] = GameDriver.UseDataFolder();
             start.Environment["ALSOFT_DRIVERS"] = "null";
+            start.Environment["LP_NUM_THREADS"] = "0";
             using (Process game = Process.Start(start))
             {
                 try
                 {
-                    string window = XDoTool("search --sync --name ^Jigsaw$").Split('\n')[0];
+                    string window = "";
+                    for (int wait = 0; wait < 150 && window.Length == 0; wait++)
+                    {
+                        Thread.Sleep(200);
+                        window = XDoTool("search --name ^Jigsaw$").Split('\n')[0];
+                    }
                     // The window takes its size once the content is loaded; the logo follows.
                     for (int wait = 0; wait < 100 && !XDoTool("getwindowgeometry " + window).Contains("Geometry: 1280x720"); wait++)
                     {
@@ -87,9 +93,8 @@ namespace Jigsaw.Tests
             start.RedirectStandardOutput = true;
             using (Process tool = Process.Start(start))
             {
-                string output = tool.StandardOutput.ReadToEnd();
                 Assert.True(tool.WaitForExit(30000));
-                return output;
+                return tool.StandardOutput.ReadToEnd();
             }
         }
 
@@ -334,7 +339,7 @@ namespace Jigsaw.Tests
             {
                 driver.StartToMainMenu();
                 driver.StartPuzzle();
-                while (driver.Pieces.Any(piece => !piece.Placed))
+                for (int placed = 0; placed < 16; placed++)
                 {
                     driver.PlaceSelected();
                 }
