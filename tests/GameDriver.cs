@@ -309,9 +309,19 @@ namespace Jigsaw.Tests
             typeof(GamePad).GetMethod("AddDevice", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { deviceindex });
         }
 
-        public void Hold(int button, bool down)
+        /// <summary>
+        /// Holds the button down for one frame of the game.
+        /// </summary>
+        public void Press(int button, GameDriver driver)
         {
-            SDL_JoystickSetVirtualButton(joystick, button, (byte)(down ? 1 : 0));
+            Hold(button, 1);
+            driver.Frame(20);
+            Hold(button, 0);
+        }
+
+        private void Hold(int button, byte down)
+        {
+            SDL_JoystickSetVirtualButton(joystick, button, down);
             SDL_JoystickUpdate();
         }
 

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Promotions_Panel;
 using Xunit;
+using static Jigsaw.Tests.GameDriver;
 
 namespace Jigsaw.Tests
 {
@@ -20,11 +21,6 @@ namespace Jigsaw.Tests
     /// </summary>
     public class JobTests
     {
-        private static T Get<T>(object target, string name)
-        {
-            return GameDriver.Get<T>(target, name);
-        }
-
         [Fact]
         public void StartShowsTheLogoThenTheStartMenuAtNinetyPercent()
         {
@@ -428,9 +424,7 @@ namespace Jigsaw.Tests
                 // Player one takes pad two, so the stand-in pad is pad one.
                 driver.StartToMainMenu(Keys.D2);
                 driver.StartPuzzle();
-                pad.Hold(VirtualPad.Back, true);
-                driver.Frame(20);
-                pad.Hold(VirtualPad.Back, false);
+                pad.Press(VirtualPad.Back, driver);
                 Assert.Equal(4, driver.Screen);
                 driver.Idle();
                 driver.Press(Keys.B);
@@ -442,9 +436,7 @@ namespace Jigsaw.Tests
             {
                 driver.StartToMainMenu(Keys.D2);
                 driver.StartPuzzle();
-                pad.Hold(VirtualPad.Back, true);
-                driver.Frame(20);
-                pad.Hold(VirtualPad.Back, false);
+                pad.Press(VirtualPad.Back, driver);
                 Assert.Equal(11, driver.Screen);
                 Assert.True(Get<bool>(driver.Puzzle, "playertwoenabled"));
                 Assert.Equal(PlayerIndex.One, driver.Puzzle.SetPlayerTwoController);

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
+using static Jigsaw.Tests.GameDriver;
 
 namespace Jigsaw.Tests
 {
@@ -14,11 +15,6 @@ namespace Jigsaw.Tests
     /// </summary>
     public class RuleTests
     {
-        private static T Get<T>(object target, string name)
-        {
-            return GameDriver.Get<T>(target, name);
-        }
-
         [Fact]
         public void UpdatesRunInFiveMillisecondStepsAndCarryTheRest()
         {
