@@ -148,6 +148,7 @@ namespace Jigsaw
             Destination = new Rectangle((1024 - newwidth) / 2, (1024 - newheight) / 2, newwidth, newheight);
             sb.Draw(mainpic, Destination, Source, Color.White);
             sb.End();
+            sb.Dispose();
             graphicsdevice.SetRenderTarget(null);
             return resizedtexture;
         }
@@ -577,7 +578,7 @@ namespace Jigsaw
 
                     if (playertwoenabled)
                     {
-                        if (PlayerOneDisplayGrid[PlayerTwoGridIndex] > -1)
+                        if (PlayerTwoDisplayGrid[PlayerTwoGridIndex] > -1)
                         {
                             source = pieces[PlayerTwoDisplayGrid[PlayerTwoGridIndex]].Source;
                             dest =
@@ -805,7 +806,8 @@ namespace Jigsaw
         /// <summary>
         /// Each pixel keeps the colour from main where the mask's alpha is non-zero and becomes
         /// fully transparent otherwise. The alpha texture must be at least as large as main,
-        /// because main's pixel count is read from it.
+        /// because main's pixel count is read from it. Main is disposed once read, as the result
+        /// takes its place.
         /// </summary>
         private Texture2D Mergetextures(Texture2D main, Texture2D alphatexture)
         {
@@ -834,6 +836,7 @@ namespace Jigsaw
             mapixels = null;
             mainpixels = null;
             respixels = null;
+            main.Dispose();
             return resultingtexture;
         }
 
@@ -857,7 +860,7 @@ namespace Jigsaw
             sb.Draw(piecestexture, Destination, Source, Color.White,MathHelper.ToRadians((float)angle),new Vector2(128,128),SpriteEffects.None,0);
             sb.End();
             graphicsdevice.SetRenderTarget(null);
-            sb = null;
+            sb.Dispose();
             return resultingtexture;
         }
 
@@ -881,6 +884,7 @@ namespace Jigsaw
             Source = new Rectangle((int)(texturepos.X - (allsize*0.2f)), (int)(texturepos.Y -(allsize*0.2f)), allsize, allsize);
             sb.Draw(picturetexture, new Rectangle(0, 0, allsize,allsize), Source, Color.White);
             sb.End();
+            sb.Dispose();
             // Masks are applied in the order top (0°), right (90°), bottom (180°), left (270°),
             // matching the lug components X, Y, Z and W. Each merge clears pixels outside that
             // edge's cut, so the result is the intersection of all four masks.

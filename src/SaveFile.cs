@@ -37,6 +37,8 @@ namespace Jigsaw
             // name always maps to the same file, one save per picture.
             filename += ".dat";
 
+            System.IO.Stream doid = null;
+
             // If it exists already, delete it!
             try
             {
@@ -46,12 +48,12 @@ namespace Jigsaw
                     sdevice.DeleteFile(filename);
 
                 // Create a new file
-                System.IO.Stream doid = sdevice.OpenFile(filename, System.IO.FileMode.CreateNew);
+                doid = sdevice.OpenFile(filename, System.IO.FileMode.CreateNew);
 
                 System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(JigsawSaveFileStructure));
 
                 // A failure here is swallowed by the catch below, so the caller never learns the
-                // save failed and the stream is left unclosed.
+                // save failed.
                 x.Serialize(doid, storeddata);
 
                 // Close the file
@@ -60,6 +62,8 @@ namespace Jigsaw
             catch
             {
                 // Couldn't open or save the file - too bad :)
+                if (doid != null)
+                    doid.Close();
                 return;
             }
         }
@@ -77,12 +81,13 @@ namespace Jigsaw
                 return false;
 
             filename += ".dat";
+            System.IO.Stream doid = null;
 
             try
             {
                 if (sdevice.FileExists(filename))
                 {
-                    System.IO.Stream doid = sdevice.OpenFile(filename, System.IO.FileMode.Open);
+                    doid = sdevice.OpenFile(filename, System.IO.FileMode.Open);
 
                     System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(JigsawSaveFileStructure));
 
@@ -115,6 +120,8 @@ namespace Jigsaw
             catch
             {
                 // Some error occurred with this process
+                if (doid != null)
+                    doid.Close();
                 return false;
             }
 

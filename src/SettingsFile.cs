@@ -88,6 +88,7 @@ namespace Jigsaw
 			}
 
 			filename = filename + ".dat";
+			Stream saveStream = null;
 
 			try
 			{
@@ -97,7 +98,7 @@ namespace Jigsaw
 				{
 					sdevice.DeleteFile(filename);
 				}
-				Stream saveStream = sdevice.OpenFile(filename, FileMode.CreateNew);
+				saveStream = sdevice.OpenFile(filename, FileMode.CreateNew);
 
 				XmlSerializer serializer = new XmlSerializer(typeof(SettingsFileStructure));
 
@@ -106,7 +107,12 @@ namespace Jigsaw
 				saveStream.Close();
 			}
 			catch
-			{ }
+			{
+				if (saveStream != null)
+				{
+					saveStream.Close();
+				}
+			}
 		}
 
 		/// <summary>
@@ -121,11 +127,12 @@ namespace Jigsaw
 			}
 
 			filename = filename + ".dat";
+			Stream recoverstream = null;
 			try
 			{
 				if (sdevice.FileExists(filename))
 				{
-					Stream recoverstream = sdevice.OpenFile(filename, FileMode.Open);
+					recoverstream = sdevice.OpenFile(filename, FileMode.Open);
 					XmlSerializer message = new XmlSerializer(typeof(SettingsFileStructure));
 					storeddata = (SettingsFileStructure)message.Deserialize(recoverstream);
 					message = null;
@@ -138,6 +145,10 @@ namespace Jigsaw
 			}
 			catch
 			{
+				if (recoverstream != null)
+				{
+					recoverstream.Close();
+				}
 				return false;
 			}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -253,10 +254,21 @@ namespace Jigsaw.Tests
                 driver.Frame(20);
                 Assert.Equal(built + 1, Get<int>(driver.Puzzle, "loadpieceindex"));
                 Assert.Equal(4, Get<int>(driver.Puzzle, "playstate"));
+                // The render targets the graphics device still holds after each frame of the build.
+                HashSet<object> targets = new HashSet<object>();
+                while (Get<bool>(driver.Puzzle, "loading"))
+                {
+                    driver.Frame(20);
+                    targets.UnionWith(Get<HashSet<WeakReference>>(driver.Game.GraphicsDevice, "_resources").Select(resource => resource.Target).OfType<RenderTarget2D>());
+                }
                 driver.BuildAndBegin();
 
                 JigsawPiece[] pieces = driver.Pieces;
                 Assert.Equal(16, pieces.Length);
+                // Only the picture and the finished piece textures stay; each step of cutting a
+                // piece is released.
+                targets.ExceptWith(pieces.Select(piece => piece.MyTexture));
+                Assert.Equal(new object[] { Get<Texture2D>(driver.Puzzle, "picturetexture") }, targets.Where(target => !((RenderTarget2D)target).IsDisposed));
                 Assert.Equal(pieces.Select(piece => piece.TypeOfPiece).OrderBy(type => type), pieces.Select(piece => piece.TypeOfPiece));
                 JigsawPiece[,] grid = new JigsawPiece[4, 4];
                 foreach (JigsawPiece piece in pieces)
