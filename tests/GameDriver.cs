@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -256,6 +257,15 @@ namespace Jigsaw.Tests
         {
             AimAt(SelectedPiece.Position);
             Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// The difficulty and completion the load menu shows for the save at this index.
+        /// </summary>
+        public static string[] Info(LoadMenu menu, int index)
+        {
+            object info = Get<Array>(menu, "loadfileavailable").GetValue(index);
+            return new[] { "DifficultyLevel", "PercentageCompleted" }.Select(name => (string)info.GetType().GetProperty(name).GetValue(info)).ToArray();
         }
 
         public static T Get<T>(object target, string name)

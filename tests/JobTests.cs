@@ -255,7 +255,7 @@ namespace Jigsaw.Tests
                 Assert.Equal(built + 1, Get<int>(driver.Puzzle, "loadpieceindex"));
                 Assert.Equal(4, Get<int>(driver.Puzzle, "playstate"));
                 // The render targets the graphics device still holds after each frame of the build.
-                HashSet<object> targets = new HashSet<object>();
+                HashSet<Texture2D> targets = new HashSet<Texture2D>();
                 while (Get<bool>(driver.Puzzle, "loading"))
                 {
                     driver.Frame(20);
@@ -268,7 +268,7 @@ namespace Jigsaw.Tests
                 // Only the picture and the finished piece textures stay; each step of cutting a
                 // piece is released.
                 targets.ExceptWith(pieces.Select(piece => piece.MyTexture));
-                Assert.Equal(new object[] { Get<Texture2D>(driver.Puzzle, "picturetexture") }, targets.Where(target => !((RenderTarget2D)target).IsDisposed));
+                Assert.Equal(new[] { Get<Texture2D>(driver.Puzzle, "picturetexture") }, targets.Where(target => !target.IsDisposed));
                 Assert.Equal(pieces.Select(piece => piece.TypeOfPiece).OrderBy(type => type), pieces.Select(piece => piece.TypeOfPiece));
                 JigsawPiece[,] grid = new JigsawPiece[4, 4];
                 foreach (JigsawPiece piece in pieces)
@@ -412,9 +412,7 @@ namespace Jigsaw.Tests
 
                 LoadMenu menu = Get<LoadMenu>(driver.Game, "loadmenu");
                 Assert.Equal(0, Get<int>(menu, "cimage"));
-                object info = Get<Array>(menu, "loadfileavailable").GetValue(0);
-                Assert.Equal("Easy", info.GetType().GetProperty("DifficultyLevel").GetValue(info));
-                Assert.Equal("06%", info.GetType().GetProperty("PercentageCompleted").GetValue(info));
+                Assert.Equal(new[] { "Easy", "06%" }, Info(menu, 0));
                 driver.Press(Keys.Enter);
                 Assert.Equal(11, driver.Screen);
                 Assert.Equal(5, Get<int>(driver.Puzzle, "playstate"));

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -119,12 +118,6 @@ namespace Jigsaw.Tests
             saver.SetSaveData(pieces);
             saver.SetHeaderData(1000, "Puzzles/" + name);
             saver.SaveData(name);
-        }
-
-        private static string[] Info(LoadMenu menu, int index)
-        {
-            object info = Get<Array>(menu, "loadfileavailable").GetValue(index);
-            return new[] { "DifficultyLevel", "PercentageCompleted" }.Select(name => (string)info.GetType().GetProperty(name).GetValue(info)).ToArray();
         }
 
         [Fact]
