@@ -140,17 +140,17 @@ namespace Jigsaw
 		public virtual void Draw(SpriteBatch spritebatch, AudioManager audio)
 		{
 			Rectangle backfromsourceRect = new Rectangle(0, 0, 1280, 720);
-			Rectangle handrect = new Rectangle(0, 0, 1280, 720);
+			Rectangle destRect = new Rectangle(0, 0, 1280, 720);
 
-			spritebatch.Draw(backgroundtexture, handrect, backfromsourceRect, Color.White);	
+			spritebatch.Draw(backgroundtexture, destRect, backfromsourceRect, Color.White);	
 		}
 
 		public virtual void Draw(SpriteBatch spritebatch)
 		{
 			Rectangle backfromsourceRect = new Rectangle(0, 0, 1280, 720);
-			Rectangle handrect = new Rectangle(0, 0, 1280, 720);
+			Rectangle destRect = new Rectangle(0, 0, 1280, 720);
 
-			spritebatch.Draw(backgroundtexture, handrect, backfromsourceRect, Color.White);
+			spritebatch.Draw(backgroundtexture, destRect, backfromsourceRect, Color.White);
 		}
 		/// <summary>
 		/// Arrow keys move by 3 per axis. A non-zero stick on the owning controller then replaces
@@ -352,9 +352,9 @@ namespace Jigsaw
 		protected virtual void DrawQuitScreen(SpriteBatch spritebatch, AudioManager audio)
 		{
 			Rectangle backfromsourceRect = new Rectangle(0, 0, exitgametexture.Width, exitgametexture.Height);
-			Rectangle handrect = new Rectangle(0, 0, 1280,720);
+			Rectangle destRect = new Rectangle(0, 0, 1280,720);
 
-			spritebatch.Draw(exitgametexture, handrect, backfromsourceRect, Microsoft.Xna.Framework.Color.White);
+			spritebatch.Draw(exitgametexture, destRect, backfromsourceRect, Microsoft.Xna.Framework.Color.White);
 		}
 
 		/// <summary>

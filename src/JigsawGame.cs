@@ -873,7 +873,7 @@ namespace Jigsaw
         {
             int allsize = (int)(size * 1.4f);
             Rectangle Source;
-            Texture2D ret;
+            Texture2D mask;
             RenderTarget2D resultingtexture = new RenderTarget2D(graphicsdevice, allsize, allsize, false, graphicsdevice.DisplayMode.Format, DepthFormat.Depth24);
             SpriteBatch sb = new SpriteBatch(graphicsdevice);
 
@@ -888,18 +888,18 @@ namespace Jigsaw
             // Masks are applied in the order top (0°), right (90°), bottom (180°), left (270°),
             // matching the lug components X, Y, Z and W. Each merge clears pixels outside that
             // edge's cut, so the result is the intersection of all four masks.
-            ret = CreateMask(0, allsize, (int)lugs.X);
-            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, ret);
-            ret.Dispose();
-            ret = CreateMask(90, allsize, (int)lugs.Y);
-            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, ret);
-            ret.Dispose();
-            ret = CreateMask(180, allsize, (int)lugs.Z);
-            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, ret);
-            ret.Dispose();
-            ret = CreateMask(270, allsize, (int)lugs.W);
-            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, ret);
-            ret.Dispose();
+            mask = CreateMask(0, allsize, (int)lugs.X);
+            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, mask);
+            mask.Dispose();
+            mask = CreateMask(90, allsize, (int)lugs.Y);
+            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, mask);
+            mask.Dispose();
+            mask = CreateMask(180, allsize, (int)lugs.Z);
+            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, mask);
+            mask.Dispose();
+            mask = CreateMask(270, allsize, (int)lugs.W);
+            resultingtexture = (RenderTarget2D)Mergetextures(resultingtexture, mask);
+            mask.Dispose();
             graphicsdevice.SetRenderTarget(null);
             return resultingtexture;
         }

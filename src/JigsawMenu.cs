@@ -231,13 +231,13 @@ namespace Jigsaw
 
 			// Draws only the top-left 400x400 of each puzzle image, scaled up to 500x500 and
 			// centred on the 1280 width.
-			Rectangle bauble = new Rectangle(0, 0, 400, 400);
-			Rectangle baubledest = new Rectangle(390, 110, 500, 500);
-			spritebatch.Draw(jigsaws[cimage], baubledest, bauble, Color.White);
+			Rectangle source = new Rectangle(0, 0, 400, 400);
+			Rectangle dest = new Rectangle(390, 110, 500, 500);
+			spritebatch.Draw(jigsaws[cimage], dest, source, Color.White);
 
 			if (GamerServices.gamerservices.IsTrialMode && cimage > 2)
 			{
-				spritebatch.Draw(trialmodetexture, baubledest, bauble, Color.White);
+				spritebatch.Draw(trialmodetexture, dest, source, Color.White);
 			}
 
 			switch (difficultysetting)

@@ -204,25 +204,25 @@ namespace Jigsaw
         private void GetPieceType()
         {
             //Count the sides without a socket to determine the type of piece
-            int Sockets = 0;
+            int flatsides = 0;
             if (join.X == 0f)
             {
-                Sockets++;
+                flatsides++;
             }
             if (join.Y == 0f)
             {
-                Sockets++;
+                flatsides++;
             }
             if (join.Z == 0f)
             {
-                Sockets++;
+                flatsides++;
             }
             if (join.W == 0f)
             {
-                Sockets++;
+                flatsides++;
             }
             //Check sockets total to determine type of piece
-            switch (Sockets)
+            switch (flatsides)
             {
                 case 0:
                     //No side without a socket

@@ -37,7 +37,7 @@ namespace Jigsaw
             // name always maps to the same file, one save per picture.
             filename += ".dat";
 
-            System.IO.Stream doid = null;
+            System.IO.Stream stream = null;
 
             // If it exists already, delete it!
             try
@@ -48,22 +48,22 @@ namespace Jigsaw
                     sdevice.DeleteFile(filename);
 
                 // Create a new file
-                doid = sdevice.OpenFile(filename, System.IO.FileMode.CreateNew);
+                stream = sdevice.OpenFile(filename, System.IO.FileMode.CreateNew);
 
                 System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(JigsawSaveFileStructure));
 
                 // A failure here is swallowed by the catch below, so the caller never learns the
                 // save failed.
-                x.Serialize(doid, storeddata);
+                x.Serialize(stream, storeddata);
 
                 // Close the file
-                doid.Close();
+                stream.Close();
             }
             catch
             {
                 // Couldn't open or save the file - too bad :)
-                if (doid != null)
-                    doid.Close();
+                if (stream != null)
+                    stream.Close();
                 return;
             }
         }
@@ -81,25 +81,25 @@ namespace Jigsaw
                 return false;
 
             filename += ".dat";
-            System.IO.Stream doid = null;
+            System.IO.Stream stream = null;
 
             try
             {
                 if (sdevice.FileExists(filename))
                 {
-                    doid = sdevice.OpenFile(filename, System.IO.FileMode.Open);
+                    stream = sdevice.OpenFile(filename, System.IO.FileMode.Open);
 
                     System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(JigsawSaveFileStructure));
 
                     // Any malformed or incompatible file throws here and lands in the catch,
                     // giving false.
-                    JigsawSaveFileStructure tmp = (JigsawSaveFileStructure)x.Deserialize(doid);
+                    JigsawSaveFileStructure tmp = (JigsawSaveFileStructure)x.Deserialize(stream);
 
                     // Stop referencing the serialized object
                     x = null;
 
                     // Close the file
-                    doid.Close();
+                    stream.Close();
 
                     // Copy the data over
                     timeexp = tmp.header.timeexp;
@@ -120,8 +120,8 @@ namespace Jigsaw
             catch
             {
                 // Some error occurred with this process
-                if (doid != null)
-                    doid.Close();
+                if (stream != null)
+                    stream.Close();
                 return false;
             }
 

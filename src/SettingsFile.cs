@@ -133,9 +133,9 @@ namespace Jigsaw
 				if (sdevice.FileExists(filename))
 				{
 					recoverstream = sdevice.OpenFile(filename, FileMode.Open);
-					XmlSerializer message = new XmlSerializer(typeof(SettingsFileStructure));
-					storeddata = (SettingsFileStructure)message.Deserialize(recoverstream);
-					message = null;
+					XmlSerializer serializer = new XmlSerializer(typeof(SettingsFileStructure));
+					storeddata = (SettingsFileStructure)serializer.Deserialize(recoverstream);
+					serializer = null;
 					recoverstream.Close();
 				}
 				else
