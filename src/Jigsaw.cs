@@ -296,7 +296,7 @@ namespace Jigsaw
                                 if (purchasemenu.ShowPurchaseScreen())
                                 {
                                     currentscreen = 4;
-                                    purchasemenu.SetReturnToScreen = (int)3;
+                                    purchasemenu.SetReturnToScreen = 3;
                                     purchasemenu.Reset();
                                     // This break leaves the inner switch, which skips the direct
                                     // jump to the load menu below.
@@ -765,7 +765,7 @@ namespace Jigsaw
             // giving about 64, 36 with a size of 1152 by 648; at 1.0 it fills the whole 1280 by
             // 720 buffer. Values above 1.0 give negative offsets and a picture larger than the
             // screen.
-            Rectangle rendertoscreen = new Rectangle((int)((float)1280 * ((1.0f - settingsfile.SizeMod) / 2.0f)), (int)((float)720 * ((1.0f - settingsfile.SizeMod) / 2.0f)), (int)((float)1280 * settingsfile.SizeMod), (int)((float)720 * settingsfile.SizeMod));
+            Rectangle rendertoscreen = new Rectangle((int)(1280 * ((1.0f - settingsfile.SizeMod) / 2.0f)), (int)(720 * ((1.0f - settingsfile.SizeMod) / 2.0f)), (int)(1280 * settingsfile.SizeMod), (int)(720 * settingsfile.SizeMod));
             // finalrect is the source rectangle and covers the whole target; White leaves its
             // colours unchanged.
             spriteBatch.Draw(rendertarget, rendertoscreen, finalrect, Color.White);
@@ -841,7 +841,7 @@ namespace Jigsaw
                         if (currentscreen == 11)
                         {
                             purchasemenu.Reset();
-                            purchasemenu.SetReturnToScreen = (int)11;
+                            purchasemenu.SetReturnToScreen = 11;
                             currentscreen = 4;
                         }
                     }

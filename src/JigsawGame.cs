@@ -137,12 +137,12 @@ namespace Jigsaw
             if (mainpic.Height > mainpic.Width)
             {
                 newheight = 1024;
-                newwidth = (int)(mainpic.Width * (1024f / (float)mainpic.Height));
+                newwidth = (int)(mainpic.Width * (1024f / mainpic.Height));
             }
             else
             {
                 newwidth = 1024;
-                newheight = (int)(mainpic.Height * (1024f / (float)mainpic.Width));
+                newheight = (int)(mainpic.Height * (1024f / mainpic.Width));
             }
             Source = new Rectangle(0,0,mainpic.Width,mainpic.Height);
             Destination = new Rectangle((1024 - newwidth) / 2, (1024 - newheight) / 2, newwidth, newheight);
@@ -570,7 +570,7 @@ namespace Jigsaw
                             dest,
                             source,
                             Color.White,
-                            MathHelper.ToRadians((float)pieces[PlayerOneDisplayGrid[PlayerOneGridIndex]].GetRotationDegreesOne),
+                            MathHelper.ToRadians(pieces[PlayerOneDisplayGrid[PlayerOneGridIndex]].GetRotationDegreesOne),
                             new Vector2(source.Width / 2, source.Height / 2),
                             SpriteEffects.None,
                             0);
@@ -588,7 +588,7 @@ namespace Jigsaw
                                 dest,
                                 source,
                                 Color.White,
-                                MathHelper.ToRadians((float)pieces[PlayerTwoDisplayGrid[PlayerTwoGridIndex]].GetRotationDegreesTwo),
+                                MathHelper.ToRadians(pieces[PlayerTwoDisplayGrid[PlayerTwoGridIndex]].GetRotationDegreesTwo),
                                 new Vector2(source.Width / 2, source.Height / 2),
                                 SpriteEffects.None,
                                 0);
@@ -683,7 +683,7 @@ namespace Jigsaw
                         dest,
                         source,
                         Color.White,
-                        MathHelper.ToRadians((float)pieces[PlayerOneDisplayGrid[n]].GetRotationDegreesOne),
+                        MathHelper.ToRadians(pieces[PlayerOneDisplayGrid[n]].GetRotationDegreesOne),
                         new Vector2(source.Width / 2, source.Height / 2),
                         SpriteEffects.None,
                         0);
@@ -702,7 +702,7 @@ namespace Jigsaw
                         dest,
                         source,
                         Color.White,
-                        MathHelper.ToRadians((float)pieces[PlayerTwoDisplayGrid[n]].GetRotationDegreesTwo),
+                        MathHelper.ToRadians(pieces[PlayerTwoDisplayGrid[n]].GetRotationDegreesTwo),
                         new Vector2(source.Width / 2, source.Height / 2),
                         SpriteEffects.None,
                         0);
@@ -857,7 +857,7 @@ namespace Jigsaw
             // The destination is centred and the origin is (128,128), so the cut rotates about the
             // middle of the piece and stays aligned with it.
             Rectangle Destination = new Rectangle((destinationsize / 2), (destinationsize / 2), destinationsize, destinationsize);
-            sb.Draw(piecestexture, Destination, Source, Color.White,MathHelper.ToRadians((float)angle),new Vector2(128,128),SpriteEffects.None,0);
+            sb.Draw(piecestexture, Destination, Source, Color.White,MathHelper.ToRadians(angle),new Vector2(128,128),SpriteEffects.None,0);
             sb.End();
             graphicsdevice.SetRenderTarget(null);
             sb.Dispose();
@@ -1362,7 +1362,7 @@ namespace Jigsaw
             spritebatch.Draw(basecolortexture, dest, source, Color.White);
             // The fill fraction is pieces built divided by total pieces. For example, 32 of 64
             // pieces fills 250 of the bar's 500 pixels.
-            float scale = ((float)1 / (float)(JigsawSize*JigsawSize))*(float)loadpieceindex;
+            float scale = ((float)1 / (JigsawSize*JigsawSize))*loadpieceindex;
             dest = new Rectangle(400, 600, (int)(500 * scale), 100);
             spritebatch.Draw(basecolortexture, dest, source, Color.Yellow);
 

@@ -59,10 +59,10 @@ namespace Jigsaw
         public JigsawPiece GetJigsawPiece()
         {
             JigsawPiece jpiece = new JigsawPiece();
-            jpiece.Position = new Vector2((float)posx, (float)posy);
+            jpiece.Position = new Vector2(posx, posy);
             jpiece.Placed = placed;
             jpiece.TypeOfPiece = piecetype;
-            jpiece.Sockets = new Vector4((float)joinx, (float)joiny, (float)joinz, (float)joinw);
+            jpiece.Sockets = new Vector4(joinx, joiny, joinz, joinw);
 
             return jpiece;
         }
