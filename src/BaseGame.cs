@@ -80,11 +80,7 @@ namespace Jigsaw
 		/// </summary>
 		public bool Update(long timems, AudioManager audiocontroller)
 		{
-			long excess;
-
-			long actualmsgameticks = timems + lastframeexcess;
-
-			excess = actualmsgameticks;
+			long excess = timems + lastframeexcess;
 
 			// The test is "> 5", so a remainder of exactly 5 ms is carried instead of being run.
 			while (excess > 5)
@@ -118,9 +114,7 @@ namespace Jigsaw
 		public bool Update(long timems, out int menuselect, AudioManager audiocontroller)
 		{
 			menuselect = 0;
-			long actualmsgameticks = timems + lastframeexcess;
-
-			long excess = actualmsgameticks;
+			long excess = timems + lastframeexcess;
 
 			while (excess > 5)
 			{

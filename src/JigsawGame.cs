@@ -482,7 +482,6 @@ namespace Jigsaw
 
         public override void Draw(SpriteBatch spritebatch, AudioManager audio)
         {
-            Random rnd = new Random();
             int n;
             Rectangle source;
             Rectangle dest;
@@ -622,7 +621,6 @@ namespace Jigsaw
         /// </summary>
         private string ConvertToTimeString(long timems)
         {
-            string retval;
             int hours = 0;
             int minuites = 0;
 
@@ -637,8 +635,7 @@ namespace Jigsaw
                 minuites++;
                 timems = timems - 60;
             }
-            retval = hours.ToString("00") + ":" + minuites.ToString("00") + ":" + timems.ToString("00");
-            return retval;
+            return hours.ToString("00") + ":" + minuites.ToString("00") + ":" + timems.ToString("00");
         }
 
         protected override void DoGameUpdate(int timems,AudioManager audiocontroller)
