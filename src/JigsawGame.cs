@@ -718,7 +718,6 @@ namespace Jigsaw
             PlayerTwoDisplayGrid = new int[5] { -1, -1, -1, -1, -1 };
 
             int n;
-            int xc=0;
             int tmpindex;
             int tmpoffset;
 
